@@ -5,6 +5,11 @@ namespace appSealCheck.Views
 {
     public partial class LoginPage : ContentPage
     {
+        private Entry txtMail;
+        private Entry txtPassword;
+        private Label lblClickResetPassword;
+        private ImageButton BtnLogin;
+
         private void InitializeComponent()
         {
             txtMail = new Entry();

@@ -8,7 +8,7 @@ namespace appSealCheck.Views
         /// <summary>
         /// Bindings name LoginViewModel members and resolve only once BindingContext is set.
         /// </summary>
-        private void InitializeComponent()
+        private void InitializeComponentBindings()
         {
             txtMail = new Entry();
             txtMail.SetBinding(Entry.TextProperty, nameof(LoginViewModel.EmailTxt));

@@ -1,18 +1,14 @@
 using System;
-using appSealCheck.Data;
 using appSealCheck.Models;
-using appSealCheck.Utils;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using appSealCheck.Data.Sqlite;
 using appSealCheck.Views;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 
 namespace appSealCheck.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
         private Image imgUser;
@@ -51,11 +47,6 @@ namespace appSealCheck.Views
             // This replaces the "ic_User2.png" source set above, so the logo is what gets
             // displayed.
             imgUser.Source = "ic_logoficha.png";
-
-            // The discard starts loadConfig without awaiting it, so its alerts can appear after
-            // the page is built and any exception in it goes unobserved.
-            _ = loadConfig();
-
         }
 
         private static Color GetColor(string key)
@@ -216,8 +207,8 @@ namespace appSealCheck.Views
                 SeparatorVisibility = SeparatorVisibility.Default,
                 IsGroupingEnabled = true,
                 GroupDisplayBinding = new Binding("Key"),
-                GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate),
-                ItemTemplate = new DataTemplate(LoadItemTemplate)
+                GroupHeaderTemplate = CrearTemplateGrupo(),
+                ItemTemplate = CreateRegistroTemplate()
             };
             lvCapturas.SetBinding(ListView.ItemsSourceProperty, "grupoCapturas");
             lvCapturas.ItemSelected += ListView_ItemSelected;
@@ -265,237 +256,6 @@ namespace appSealCheck.Views
             root.Children.Add(grid);
 
             Content = root;
-        }
-
-        private async Task<bool> loadConfig()
-        {
-
-            string htmlHeader = "<head>" +
-                  "<meta content='text/html; charset=utf-8' http-equiv='Content-Type'></meta>" +
-                  "<style type=text/css>body{ font-family: 'Verdana' }" +
-                  "header{background-color: #004F9F;heigth:70;border-radius: 15px 15px 0px 0px;}" +
-                  "th{ background-color:#004F9F; color:white;}body { background-color: #EAEAEA; font-family: Verdana}" +
-                  "div.content { font-size:13px;}</style>" +
-                  "</head>" +
-                  " <header class='text-center'>" +
-                  " <td><center><img src='logo_sicaficha_lf.png'></center></td></header> " +
-                  "<body><div class='content'>";
-
-            // A null collection shows the "no captures" alert. An empty but non-null collection
-            // shows no alert at all.
-            if (ServiceWS.grupoCapturas != null)
-            {
-                // ToList takes a snapshot, so changes to the shared collection during the awaited
-                // alerts do not break the loop.
-                foreach (var g in ServiceWS.grupoCapturas.ToList())
-                {
-                    AddPackageHtmlPdf pkg = new AddPackageHtmlPdf();
-                    // An HTML table is built for each group, but only the group key is shown; one
-                    // alert is awaited per group, in order.
-                    string htmlBody = htmlHeader + "<table><tr>" +
-                        "<th>ID FICHA</th>" +
-                        "<th>ID MARBETE</th>" +
-                        "<th>CANDADO</th>" +
-                        "<th>FECHA REALIZA</th>" +
-                        "<th>FECHA FINAL</th></tr>";
-                    foreach (var sg in g.Capturas.ToList())
-                    {
-                        
-                        // Field values are concatenated into the HTML without encoding.
-                        htmlBody = htmlBody + "<tr>"+
-                        "<th>"+ sg.ICapturaUID + "</th>"+
-                        "<th>"+ sg.FMarbete + "</th>" +
-                        "<th>" + sg.FIdTipoSello+ "</th>" +
-                        "<th>" + sg.FechaCapturaTemp + "</th>" +
-                        "<th>" + sg.FechaCaptura + "</th>"+
-                        "</tr>";
-
-                    }//endforeach
-                    htmlBody = htmlBody + "</table>";
-                    await Application.Current.MainPage.DisplayAlert("Sealcheck", g.Key, "Ok");
-                }//end foreach
-            }//end if
-            else
-            {
-                await Application.Current.MainPage.DisplayAlert("Sealcheck", "No hay capturas para mostrar.", "Ok");
-            }
-           return false;
-        }
-
-        /// <summary>
-        /// evento doble clic en la imagen de perfil
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
-        {
-        }
-
-        /// <summary>
-        /// evento clic en botón
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void btnSalir_Clicked(object sender, EventArgs e)
-        {
-            // With no username the exit tap does nothing, so a second tap after logout cannot
-            // re-run the deletion.
-            if (!string.IsNullOrEmpty(LogIn.username))
-            {
-                ServiceDB serviceDB = new ServiceDB();
-                ServiceWS serviceWS = new ServiceWS();
-                string message = "";
-                if (await DisplayAlert("Eliminar sesión", "Si eliminas la sesión, no podrás acceder a los datos que han sido obtenidos y estos se perderán.\n ¿Está seguro de eliminar la sesión?", "Sí", "No"))
-                {
-                    // App.DBTYPE 0 selects the local ServiceDB path. Any other value goes through
-                    // ServiceWS.
-                    if (App.DBTYPE.Equals(0))
-                    {
-                        message = serviceDB.eliminarSesion(LogIn.username);
-                    }
-                        
-                    else
-                    {
-                        message = await serviceWS.eliminarSesion(LogIn.username);
-                        // The message returned by the web service is overwritten, so the user
-                        // always sees this fixed text whatever the server answered.
-                        message = "Sesión eliminada.";
-                    }
-                        
-                    await DisplayAlert("Eliminar sesión", message, "Ok");
-
-                    // Session state is cleared only after the user confirms. If the user cancels,
-                    // the static LogIn fields and lists keep their values.
-                    LogIn.islogged = false;
-                    LogIn.username = "";
-
-                    // Both lists are cleared in place rather than replaced, so anything holding a
-                    // reference to them sees them empty.
-                    LogIn.grupoCapturas.Clear();
-                    LogIn.MenuItems.Clear();
-
-                    // This assumes MainPage is a MasterDetailPage whose Detail is a
-                    // NavigationPage. Any other shape throws InvalidCastException.
-                    var Page = ((MasterDetailPage)App.Current.MainPage);
-                    var navigationpage = (NavigationPage)(Page).Detail;
-                    await navigationpage.Navigation.PushAsync(new LogIn());
-                }
-            }
-
-        }
-
-        /// <summary>
-        /// Captura la ficha
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void btnCapturar_Clicked(object sender, EventArgs e)
-        {
-            await Application.Current.MainPage.Navigation.PushAsync(new Views.PageCaptureTicket());
-        }
-
-        /// <summary>
-        /// Verifica la autenticidad y estatus del sello
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void btnVerificar_Clicked(object sender, EventArgs e)
-        {
-            await Application.Current.MainPage.Navigation.PushAsync(new Views.CheckSealPage());
-        }
-
-        /// <summary>
-        /// Sincronizar catálogos y sellos
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void btnSincronizar_Clicked(object sender, EventArgs e)
-        {
-            // Sync is offered only when LogIn.internetAccess is set. Otherwise the user gets an
-            // error alert and nothing is loaded.
-            if (LogIn.internetAccess)
-            {
-                if (await DisplayAlert("SICA Lite", "Estas seguro de sincronizar tus catálogos con el servidor ?", "Ok", "Cancelar"))
-                {
-
-                    // The sync runs on a thread-pool thread, and the discard means this await
-                    // finishes as soon as the sync task is started, not when it ends. So the click
-                    // handler returns while the loading dialog and result alerts are still
-                    // pending.
-                    await Task.Run(() => _ = this.detailSyncCatalogs());
-
-                }
-            }
-            else
-            {
-                await DisplayAlert("SICA Lite", "Sincronizacion incorrecta. \nSe requiere Internet.", "Ok");
-            }
-        }
-
-        private async Task<int> detailSyncCatalogs()
-        {
-
-            bool resultado = false;
-
-            // The loading dialog is disposed when the using block ends, even if a load call
-            // throws. The explicit Hide before that hides a second Loading instance, not the one
-            // this block created.
-            using (UserDialogs.Instance.Loading(UIConstants.MessageSync, null, null, true, MaskType.Black))
-            {
-                if (App.DBTYPE == 0)
-                {
-                    ServiceDB serviceDB = new ServiceDB();
-
-                    resultado = serviceDB.loadCatalogos(LogIn.username);
-
-                    // Seals are loaded only after the catalogs load successfully. The result of
-                    // loading seals is not checked, so the success alert depends only on the
-                    // catalogs.
-                    if (resultado)
-                        serviceDB.loadSellos(LogIn.username);
-                }
-                else
-                {
-
-                    ServiceWS serviceWS = new ServiceWS();
-
-                    resultado = await serviceWS.loadCatalogos(LogIn.username);
-                    if (resultado)
-                        await serviceWS.loadSellos(LogIn.username);
-                }
-
-                UserDialogs.Instance.Loading().Hide();
-            }
-
-
-            if (resultado)
-            {
-
-                await DisplayAlert("SICA Lite", "Los seguientes catalogos han sido sincronizados con éxito:\n" + "Catálogo de Sellos\n" +
-                                          "Catálogo de Vigia\n" + "Catálogo de Sucursales\n" +
-                                          "Catálogo de Cliente\n" + "Catálogo de Ubicación de sellos\n" +
-                                          "Catálogo de Motivos de Inspección\n" + "Catálogo de Tipo unidad\n" +
-                                          "Catálogo de Color Unidad\n" + "Catálogos de placa de Seguimiento \n" +
-                                          "Catálogo de Tipo de Fizcalización\n" + "Catálogo de Inspecciones\n", "Ok");
-
-            }
-            else
-            {
-                await DisplayAlert("Error", "Error al sincronizar catalogos", "Ok");
-            }
-
-            // The return value is always 1 and does not reflect success; callers must use the
-            // alerts to learn the outcome.
-            return 1;
-
-        }
-
-        private void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-        }
-
-        private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
-        {
         }
     }
 }

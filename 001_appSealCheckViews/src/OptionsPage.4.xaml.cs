@@ -1,6 +1,5 @@
 using appSealCheck.Models;
 using appSealCheck.Services;
-using appSealCheck.Services.Interfaces;
 using Newtonsoft.Json;
 using CommunityToolkit.Mvvm.Messaging;
 using Plugin.Media;
@@ -13,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace appSealCheck.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OptionsPage : ContentPage
     {
         string LocationInvolved = "";
@@ -78,9 +76,7 @@ namespace appSealCheck.Views
                 var lblContenedor = CreateTemplateLabel("ContainerNumber", 20);
                 var imgEstatus = new Image { Aspect = Aspect.AspectFill, Margin = new Thickness(0) };
                 imgEstatus.SetBinding(Image.SourceProperty, "IconoEnviado");
-                // Rows are numbered 1 to 4 while the grid defines four rows indexed 0 to 3, so row
-                // 0 stays empty and the date row lands in an implicit fifth row.
-                grid.Children.Add(CreateTemplateRow(1,
+                grid.Children.Add(CreateTemplateRow(0,
                     CreateIconFrame(Color.White, Color.Black, 35, CreateIconImage("ic_contenedor.png", "ic_contenedorD.png")),
                     lblContenedor,
                     CreateIconFrame(Color.White, Color.Black, 35, imgEstatus)));
@@ -93,7 +89,7 @@ namespace appSealCheck.Views
                 var tapSello = new TapGestureRecognizer { NumberOfTapsRequired = 2 };
                 tapSello.Tapped += TapGestureRecognizer_Tapped;
                 imgSello.GestureRecognizers.Add(tapSello);
-                grid.Children.Add(CreateTemplateRow(2,
+                grid.Children.Add(CreateTemplateRow(1,
                     CreateIconFrame(Color.White, Color.Black, 35, CreateIconImage("ic_barcode.png", "ic_barcodeD.png")),
                     lblCodigo,
                     CreateIconFrame(Color.White, Color.Black, 35, imgSello)));
@@ -101,12 +97,12 @@ namespace appSealCheck.Views
                 // The location label is 50 high, more than the 20 of the other labels, leaving
                 // room for a longer place description.
                 var lblUbicaion = CreateTemplateLabel("DescLocation", 50);
-                grid.Children.Add(CreateTemplateRow(3,
+                grid.Children.Add(CreateTemplateRow(2,
                     CreateIconFrame(Color.Black, Color.White, 30, CreateIconImage("ic_Map.png", "ic_map_D.png")),
                     lblUbicaion));
 
                 var lblFechaCaptura = CreateTemplateLabel("Fecha", 20);
-                grid.Children.Add(CreateTemplateRow(4,
+                grid.Children.Add(CreateTemplateRow(3,
                     CreateIconFrame(Color.White, Color.Black, 35, CreateIconImage("ic_history.png", "ic_historyD.png")),
                     lblFechaCaptura));
 

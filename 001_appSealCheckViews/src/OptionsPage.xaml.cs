@@ -38,9 +38,8 @@ namespace appSealCheck.Views
         public ILookup<string, Capture> grupoCapturas { get; set; }
 
         //INICIA--Constructor
-        public OptionsPage(User user)
+        public OptionsPage(User user) : this()
         {
-            InitializeComponent();
             // Icons are set on the loaded list before it is grouped, so each capture carries its
             // icon into the ListView. A "D" suffix picks the dark-theme variant.
             Capturas = CaptureRepository.Instancia.GetAllCaptures(user.Id);
@@ -267,7 +266,7 @@ namespace appSealCheck.Views
                         //Create an object for using the post method
                         var client = new HttpClient(); 
 
-                        var urlServer = "https://sync.example/SEALCHECK/api/CaptureAPI.php";
+                        var urlServer = CaptureManager.UrlServer + "CaptureAPI.php";
 
                         //Establece la Ruta donde se Postea las fotos y los textos
                         string endPoint = urlServer;
