@@ -15,8 +15,7 @@ namespace appSealCheck.Class
 
         private CaptureRepository()
         {
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             db = new SQLiteConnection(Path.Combine(folder, "SealCheck.db3"));
             db.CreateTable<Capture>();
         }

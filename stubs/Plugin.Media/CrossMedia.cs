@@ -50,7 +50,7 @@ namespace Plugin.Media
                 string picture = Environment.GetEnvironmentVariable("SEALCHECK_CAMERA");
                 if (string.IsNullOrEmpty(picture))
                     return Task.FromResult<MediaFile>(null);
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), options.Directory ?? "");
+                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), options.Directory ?? "");
                 Directory.CreateDirectory(folder);
                 string path = Path.Combine(folder, "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fffffff") + Path.GetExtension(picture));
                 File.Copy(picture, path);

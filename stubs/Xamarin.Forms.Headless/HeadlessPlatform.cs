@@ -225,7 +225,7 @@ namespace Xamarin.Forms.Headless
     // The folder where UriImageSource keeps the pictures that it fetched.
     class ImageCache : IIsolatedStorageFile
     {
-        static readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ImageCache");
+        static readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ImageCache");
 
         static string Full(string path) => Path.Combine(root, path);
         public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));

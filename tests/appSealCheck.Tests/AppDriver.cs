@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using appSealCheck.Class;
 using appSealCheck.Models;
 using appSealCheck.Views;
 using SQLite;
@@ -54,6 +55,7 @@ namespace appSealCheck.Tests
             Environment.SetEnvironmentVariable("SEALCHECK_CAMERA", Photo);
             HeadlessPlatform.Theme = OSAppTheme.Light;
             while (HeadlessPlatform.NextAlert(0) != null) { }
+            _ = CaptureRepository.Instancia;
             using (var db = new SQLiteConnection(Path.Combine(Folder, "phone", "SealCheck.db3")))
                 db.DeleteAll<Capture>();
             var app = new App();
