@@ -136,7 +136,7 @@ namespace Xamarin.Forms.Headless
             {
                 case Entry entry: return $"Entry{name} ({entry.Placeholder}): {entry.Text}";
                 case Label label: return $"Label{name}: {label.Text}";
-                case Button button: return $"Button{name}: {button.Text}";
+                case Button button: return $"Button{name}: {button.Text} {button.CommandParameter}";
                 case ImageButton imageButton: return $"ImageButton{name}: {imageButton.Source}";
                 case CheckBox box: return $"CheckBox{name}: {(box.IsChecked ? "ticked" : "not ticked")}";
                 case Image image when image.Source != null: return $"Image{name}: {image.Source}";
