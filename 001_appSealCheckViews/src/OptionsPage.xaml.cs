@@ -278,12 +278,11 @@ namespace appSealCheck.Views
                     catch (Exception x)
                     {
                         respuesta = "Problema de comunicación con el servidor [" + x.Message.ToString() + "]. Intente sincronizar luego!";
-                        contErr++;
                     }
 
                     // Only a reply body of exactly "OK" marks the capture as sent. Any other
                     // reply, or an exception, leaves FlagEnviado unchanged, so the next sync picks
-                    // that capture up again.
+                    // that capture up again; either counts among the captures "con Novedades".
                     if (respuesta == "OK")
                     {
                         objCapture.FlagEnviado = 1;
@@ -291,6 +290,10 @@ namespace appSealCheck.Views
                         objCapture.FechaEnvio = DateTime.Now;
                         CaptureRepository.Instancia.UpdateCaptureObj(objCapture);
                         contOK++;
+                    }
+                    else
+                    {
+                        contErr++;
                     }
                 }
 
