@@ -41,9 +41,9 @@ namespace appSealCheck.Tests
         [Fact]
         public void TheTickedBoxBringsThePairBackInANewLoginPageAndTheUntickedOneForgetsIt()
         {
+            LoginPage login = LoginPage(Start());
             foreach (bool ticked in new[] { true, false })
             {
-                LoginPage login = LoginPage(Start());
                 Field<Entry>(login, "txtMail").Text = "luis@sealcheck.test";
                 Field<Entry>(login, "txtPassword").Text = "luis123";
                 var box = HeadlessPlatform.Elements(login).OfType<CheckBox>().Single();
@@ -53,10 +53,10 @@ namespace appSealCheck.Tests
                 Top<OptionsPage>();
                 Alert();
 
-                var again = new LoginPage();
-                Assert.Equal(ticked ? "luis@sealcheck.test" : null, Field<Entry>(again, "txtMail").Text);
-                Assert.Equal(ticked ? "luis123" : null, Field<Entry>(again, "txtPassword").Text);
-                Assert.Equal(ticked, HeadlessPlatform.Elements(again).OfType<CheckBox>().Single().IsChecked);
+                login = new LoginPage();
+                Assert.Equal(ticked ? "luis@sealcheck.test" : null, Field<Entry>(login, "txtMail").Text);
+                Assert.Equal(ticked ? "luis123" : null, Field<Entry>(login, "txtPassword").Text);
+                Assert.Equal(ticked, HeadlessPlatform.Elements(login).OfType<CheckBox>().Single().IsChecked);
             }
         }
 
