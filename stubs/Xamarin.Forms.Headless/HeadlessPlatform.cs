@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -34,6 +35,7 @@ namespace Xamarin.Forms.Headless
             Device.PlatformServices = new Services();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            DependencyService.Register<IDeserializer, PropertyStore>();
             MessagingCenter.Subscribe<Page, AlertArguments>(alerts, Page.AlertSignalName, (page, alert) =>
             {
                 Console.WriteLine($"[alert] {alert.Title}: {alert.Message} [{string.Join(" / ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null))}]");
@@ -171,6 +173,8 @@ namespace Xamarin.Forms.Headless
         //   type N TEXT   types TEXT into entry N       tap N   touches view N
         //   yes | no      answers the oldest alert       wait PAGE   waits until PAGE shows
         //   theme dark|light                            (an empty line shows the page again)
+        // When the input ends, the person leaves the app: it goes to sleep and its properties are
+        // saved, as on a phone.
         public static void Run(TextReader input)
         {
             List<Element> touchable = Show();
@@ -197,6 +201,7 @@ namespace Xamarin.Forms.Headless
                 Thread.Sleep(200);
                 touchable = Show();
             }
+            Application.Current.SendSleepAsync().Wait();
         }
     }
 
@@ -235,6 +240,29 @@ namespace Xamarin.Forms.Headless
         public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
         public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
             Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
+    }
+
+    // The file where Application.Properties are kept between starts, in the phone's folder.
+    class PropertyStore : IDeserializer
+    {
+        static readonly DataContractSerializer serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
+
+        static string Path => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PropertyStore.forms");
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            if (!File.Exists(Path))
+                return Task.FromResult<IDictionary<string, object>>(null);
+            using (Stream stream = File.OpenRead(Path))
+                return Task.FromResult((IDictionary<string, object>)serializer.ReadObject(stream));
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            using (Stream stream = File.Create(Path))
+                serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+            return Task.CompletedTask;
+        }
     }
 
     class SystemResources : ISystemResourcesProvider

@@ -48,16 +48,21 @@ namespace appSealCheck.Tests
             return port;
         }
 
-        // A new start of the app against the server stand-in, with no captures on the phone.
-        public static App Start()
+        // A start of the app against the server stand-in; on a new phone, with no captures and no
+        // stored properties.
+        public static App Start(bool newPhone = true)
         {
             Environment.SetEnvironmentVariable("SEALCHECK_SERVER", Server);
             Environment.SetEnvironmentVariable("SEALCHECK_CAMERA", Photo);
             HeadlessPlatform.Theme = OSAppTheme.Light;
             while (HeadlessPlatform.NextAlert(0) != null) { }
             _ = CaptureRepository.Instancia;
-            using (var db = new SQLiteConnection(Path.Combine(Folder, "phone", "SealCheck.db3")))
-                db.DeleteAll<Capture>();
+            if (newPhone)
+            {
+                using (var db = new SQLiteConnection(Path.Combine(Folder, "phone", "SealCheck.db3")))
+                    db.DeleteAll<Capture>();
+                File.Delete(Path.Combine(Folder, "phone", "PropertyStore.forms"));
+            }
             var app = new App();
             HeadlessPlatform.LoadApplication(app);
             Assert.True(HeadlessPlatform.WaitFor(ServerUp));

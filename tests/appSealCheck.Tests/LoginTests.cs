@@ -39,7 +39,7 @@ namespace appSealCheck.Tests
         }
 
         [Fact]
-        public void TheTickedBoxBringsThePairBackInANewLoginPageAndTheUntickedOneForgetsIt()
+        public void TheTickedBoxBringsThePairBackAtTheNextStartAndTheUntickedOneForgetsIt()
         {
             LoginPage login = LoginPage(Start());
             foreach (bool ticked in new[] { true, false })
@@ -53,7 +53,9 @@ namespace appSealCheck.Tests
                 Top<OptionsPage>();
                 Alert();
 
-                login = new LoginPage();
+                // The person leaves the app, and starts it again on the same phone.
+                HeadlessPlatform.Run(new StringReader(""));
+                login = LoginPage(Start(newPhone: false));
                 Assert.Equal(ticked ? "luis@sealcheck.test" : null, Field<Entry>(login, "txtMail").Text);
                 Assert.Equal(ticked ? "luis123" : null, Field<Entry>(login, "txtPassword").Text);
                 Assert.Equal(ticked, HeadlessPlatform.Elements(login).OfType<CheckBox>().Single().IsChecked);
