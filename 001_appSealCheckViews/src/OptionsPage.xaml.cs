@@ -168,7 +168,7 @@ namespace appSealCheck.Views
             int contErr = 0;   //Contador Sincronizacion con Errores
             bool Conectado = false;
 
-            IProgressDialog dialog = UserDialogs.Instance.Progress(Title = "Conectando...");
+            IProgressDialog dialog = UserDialogs.Instance.Progress(title: "Conectando...");
             // With the three 500 ms pauses the progress dialog stays up for at least 1.5 s on top
             // of the connection check itself.
             await Task.Delay(500);
@@ -270,10 +270,15 @@ namespace appSealCheck.Views
 
                         //Establece la Ruta donde se Postea las fotos y los textos
                         string endPoint = urlServer;
-                        var httpResponse = await client.PostAsync(endPoint, content);
+                        using (client)
+                        using (content)
+                        {
+                            var httpResponse = await client.PostAsync(endPoint, content);
 
-                        //Obtiene la Respuesta del Servidor
-                        respuesta = await httpResponse.Content.ReadAsStringAsync();
+                            //Obtiene la Respuesta del Servidor
+                            using (httpResponse)
+                                respuesta = await httpResponse.Content.ReadAsStringAsync();
+                        }
                     }
                     catch (Exception x)
                     {
@@ -377,7 +382,7 @@ namespace appSealCheck.Views
             {
                 if (Application.Current.MainPage.Navigation.ModalStack.Count() > 0)
                 {
-                    for (int i = 0; i <= Application.Current.MainPage.Navigation.ModalStack.Count(); i++)
+                    for (int i = Application.Current.MainPage.Navigation.ModalStack.Count(); i > 0; i--)
                     {
                         await Application.Current.MainPage.Navigation.PopModalAsync(false);
                     }
@@ -494,7 +499,7 @@ namespace appSealCheck.Views
         {
             bool Conectado = false;
 
-            IProgressDialog dialog = UserDialogs.Instance.Progress(Title = "Conectando...");
+            IProgressDialog dialog = UserDialogs.Instance.Progress(title: "Conectando...");
             await Task.Delay(500);
             dialog.PercentComplete = 50;
             Conectado = await VerificaConexionServer();
