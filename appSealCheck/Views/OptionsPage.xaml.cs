@@ -90,7 +90,7 @@ namespace appSealCheck.Views
             {
                 // The stored prefix is joined directly to the file name, so it must end with a
                 // path separator, e.g. "/photos/" + "u1.jpg".
-                imgUser.Source = (string)Xamarin.Forms.Application.Current.Properties["PathPhotoUsers"].ToString() + user.Foto;
+                imgUser.Source = Xamarin.Forms.Application.Current.Properties["PathPhotoUsers"].ToString() + user.Foto;
             }
             lblNombreUser.Text = actualUser.Username.ToString();
             lblNombreRol.Text = actualUser.NombreRol.ToString() + " [HISTORIAL v.2.0.0]";
@@ -123,7 +123,7 @@ namespace appSealCheck.Views
         //INICIA--MAIN DISPLAY DIMENSIONS
         void DeviceDisplay_MainDisplayInfoChanged(object sender, DisplayInfoChangedEventArgs e)
         {
-            var density = e.DisplayInfo.Height;
+            var displayHeight = e.DisplayInfo.Height;
             var orientation = e.DisplayInfo.Orientation;
         }
         //TERMINA--MAIN DISPLAY DIMENSIONS
@@ -145,13 +145,13 @@ namespace appSealCheck.Views
         private async Task<bool> VerificaConexionServer()
         {
             int Contador = 0;
-            CaptureManager mn = new CaptureManager();
+            CaptureManager manager = new CaptureManager();
             // Contador runs 1 to 4, so the server check is tried up to four times back to back
             // with no pause, and the first "OK" stops the loop.
             while (Contador <= 3)
             {
                 Contador++;
-                string resultado = await mn.VerificaConexionServer();
+                string resultado = await manager.VerificaConexionServer();
                 if (resultado == "OK")
                 {
                     return true;
@@ -266,10 +266,8 @@ namespace appSealCheck.Views
                         //Create an object for using the post method
                         var client = new HttpClient(); 
 
-                        var urlServer = CaptureManager.UrlServer + "CaptureAPI.php";
-
                         //Establece la Ruta donde se Postea las fotos y los textos
-                        string endPoint = urlServer;
+                        string endPoint = CaptureManager.UrlServer + "CaptureAPI.php";
                         using (client)
                         using (content)
                         {
@@ -523,7 +521,7 @@ namespace appSealCheck.Views
         private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             var x = (Image)sender;
-            string fotoSello = ((Image)(x)).Source.ToString();
+            string fotoSello = x.Source.ToString();
             await Application.Current.MainPage.Navigation.PushModalAsync(new ViewFoto(actualUser, fotoSello));
         }
 
